@@ -137,6 +137,7 @@ public class DialoguePanelUI : MonoBehaviour
     {
         currentNode         = node;
         currentResolvedText = node.GetRandomDialogueText();
+        StopAllCoroutines();
         ClearChoices();
         UpdateSpeakerInfo(speakerData);
         StartCoroutine(TypeText(currentResolvedText));

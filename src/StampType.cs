@@ -1,0 +1,6 @@
+public enum StampType
+{
+    None,
+    Approved,
+    Denied
+}
