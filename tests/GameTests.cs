@@ -120,7 +120,7 @@ public class GameTests : IDisposable
 
         Play("click Deny", "wait 3", "click");
         Assert.Equal("Fine, I'm getting off!", Text("DialogueText"));
-        Assert.True(PassengerManager.Instance.GetActivePassengers().Contains(Passenger("Grub")));
+        Assert.Contains(Passenger("Grub"), PassengerManager.Instance.GetActivePassengers());
         Play("click");
         Assert.Equal(StampType.Denied, Pass("Grub").Stamp);
         Assert.DoesNotContain(Passenger("Grub"), PassengerManager.Instance.GetActivePassengers());
