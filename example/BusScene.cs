@@ -239,7 +239,6 @@ public static class BusScene
         }
         var target = Find(argument);
         if (target == null) return 0;
-        var trigger = target.GetComponent<EventTrigger>();
         switch (verb)
         {
             case "show":
@@ -249,6 +248,7 @@ public static class BusScene
                 return SetControl(target, value) ? 1 : 0;
         }
         if (!target.activeInHierarchy) return 0;   // the player can't point at what isn't shown
+        var trigger = target.GetComponent<EventTrigger>();
         switch (verb)
         {
             case "click":

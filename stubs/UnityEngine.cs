@@ -224,13 +224,14 @@ namespace UnityEngine
         public static void RunFrame(float seconds)
         {
             Time.Advance(seconds);
-            StartPending();
-            foreach (var behaviour in Behaviours())
+            var behaviours = Behaviours();
+            StartPending(behaviours);
+            foreach (var behaviour in behaviours)
                 if (behaviour.started && behaviour.isActiveAndEnabled) behaviour.Call("Update");
-            foreach (var behaviour in Behaviours())
+            foreach (var behaviour in behaviours)
                 behaviour.RunCoroutines();
             DG.Tweening.DOTween.Update(Time.deltaTime);
-            StartPending();
+            StartPending(Behaviours());   // objects activated during the frame
             InputSystem.ButtonControl.ClearPresses();
         }
 
@@ -238,9 +239,9 @@ namespace UnityEngine
             GameObject.All.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
 
         // Start comes before a script's first Update, once its object is active.
-        private static void StartPending()
+        private static void StartPending(List<MonoBehaviour> behaviours)
         {
-            foreach (var behaviour in Behaviours())
+            foreach (var behaviour in behaviours)
             {
                 if (behaviour.started || !behaviour.isActiveAndEnabled) continue;
                 behaviour.started = true;
