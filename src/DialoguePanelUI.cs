@@ -62,6 +62,7 @@ public class DialoguePanelUI : MonoBehaviour
     private void OnEnable()
     {
         inspectPassButton.onClick.AddListener(OnInspectClicked);
+        continueButton.onClick.AddListener(HandleContinueClicked);
         AddHoverTriggers();
         AddBackgroundClickTrigger();
     }
@@ -69,6 +70,7 @@ public class DialoguePanelUI : MonoBehaviour
     private void OnDisable()
     {
         inspectPassButton.onClick.RemoveAllListeners();
+        continueButton.onClick.RemoveListener(HandleContinueClicked);
         RemoveHoverTriggers();
         RemoveBackgroundClickTrigger();
     }
@@ -204,8 +206,8 @@ public class DialoguePanelUI : MonoBehaviour
     private void AddHoverTriggers()
     {
         if (inspectPassRect == null) return;
-        var trigger = inspectPassRect.GetComponent<EventTrigger>()
-                   ?? inspectPassRect.gameObject.AddComponent<EventTrigger>();
+        var trigger = inspectPassRect.GetComponent<EventTrigger>();
+        if (trigger == null) trigger = inspectPassRect.gameObject.AddComponent<EventTrigger>();
         trigger.triggers.Clear();
 
         var enter = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
@@ -229,8 +231,8 @@ public class DialoguePanelUI : MonoBehaviour
     private void AddBackgroundClickTrigger()
     {
         if (dialogueBackground == null) return;
-        var trigger = dialogueBackground.GetComponent<EventTrigger>()
-                   ?? dialogueBackground.AddComponent<EventTrigger>();
+        var trigger = dialogueBackground.GetComponent<EventTrigger>();
+        if (trigger == null) trigger = dialogueBackground.AddComponent<EventTrigger>();
         trigger.triggers.Clear();
         var entry = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
         entry.callback.AddListener(_ => OnBackgroundClicked());

@@ -68,6 +68,7 @@ public class NotebookPanelUI : MonoBehaviour
     private void Awake()
     {
         Instance = this;
+        IsNotebookOpen = false;
         notebookPanel.SetActive(false);
         totalSpreadCount = Mathf.CeilToInt(pageSprites.Count / 2f) + 2;
     }
@@ -158,7 +159,8 @@ public class NotebookPanelUI : MonoBehaviour
 
     private void AddCornerTriggers(GameObject targetObject, Action onEnter, Action onExit, Action onClick)
     {
-        var trigger = targetObject.GetComponent<EventTrigger>() ?? targetObject.AddComponent<EventTrigger>();
+        var trigger = targetObject.GetComponent<EventTrigger>();
+        if (trigger == null) trigger = targetObject.AddComponent<EventTrigger>();
         Bind(EventTriggerType.PointerEnter, _ => onEnter());
         Bind(EventTriggerType.PointerExit, _ => onExit());
         Bind(EventTriggerType.PointerClick, _ => onClick());

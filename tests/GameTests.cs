@@ -100,7 +100,7 @@ public class GameTests : IDisposable
         Play("click Where are you headed?", "wait 2");
         Assert.Equal("To Old Town, of course.", Text("DialogueText"));
 
-        Play("click");
+        Play("click ContinueButton");
         Assert.False(DialogueManager.IsDialogueActive);
         Assert.False(Shown("DialoguePanel"));
     }
@@ -145,6 +145,10 @@ public class GameTests : IDisposable
 
         Play("click CloseNotebook", "click NotebookButton");
         Assert.True(Shown("Checklist"));
+
+        BusScene.Load();   // the scene reloads while the notebook is open
+        Play("click NotebookButton");
+        Assert.True(Shown("NotebookPanel"));
     }
 
     [Theory]
